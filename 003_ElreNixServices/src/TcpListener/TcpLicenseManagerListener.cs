@@ -1,0 +1,190 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using ElreNix.Interfaces;
+using ElreNix.Interfaces.Services;
+using ElreNix.Model;
+using ElreNix.Model.Messaging.Applications;
+using ElreNix.Model.Messaging.Base;
+using ElreNix.Model.Messaging.Internal;
+using ElreNix.Services.ApplicationLicenseManager;
+using ElreNix.Services.Common;
+using ElreNix.Services.SerialRepository;
+using log4net;
+using Newtonsoft.Json;
+
+
+namespace ElreNix.Services.TcpListener
+{
+  public  class TcpLicenseManagerListener :ILicenseManagerListener
+  {
+      private readonly IApplicationLicenseManagerService applicationLicenseManagerService;
+      private readonly IInternalLicenseManagerService internalLicenseManagerService;
+      private readonly ISerialRepository serialRepository;
+      private Socket socket;
+
+      private readonly ILog logger = LogManager.GetLogger(typeof(TcpLicenseManagerListener));
+
+      public TcpLicenseManagerListener()
+      {
+          applicationLicenseManagerService = new ApplicationLicenseManager.ApplicationLicenseManager();
+          internalLicenseManagerService = new InternalLicenseManager.InternalLicenseManager();
+          serialRepository = new SerialRepository.SerialRepository();
+      }
+
+
+      /// <summary>
+        /// Runs listener
+        /// </summary>
+      public  void StartListen()
+      {
+          try
+          {
+              logger.Info("Start listen");
+              socket?.Close();
+
+              IPHostEntry ipHostInfo = Dns.GetHostEntry("localhost");
+              IPAddress ipAddress = ipHostInfo.AddressList[0];
+              var localEndPoint = new IPEndPoint(ipAddress, Configuration.ListeningPort);
+
+              socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+              socket.Bind(localEndPoint);
+              socket.Listen(10);
+
+              ListeningLogic();
+          }
+          catch (Exception e)
+          {
+              logger.Error(e,e);
+              StartListen();
+          }
+      }
+
+      public  void StopListen()
+      {
+          if (socket == null)
+          {
+              return;
+          }
+
+          socket.Close();
+          socket = null;
+      }
+
+      private  void ListeningLogic()
+      {
+          while (true)
+          {
+              Socket handler = socket.Accept();
+
+              Task.Factory.StartNew(() =>
+              {
+                  try
+                  {
+                      byte[] bytes = new Byte[1024];
+                      int bytesRec = handler.Receive(bytes);
+                      String data = Encoding.UTF8.GetString(bytes, 0, bytesRec);
+
+                      HandleRequest(handler, data);
+                  }
+                  catch (Exception e)
+                  {
+                      logger.Error(e.Message, e);
+
+                      var licenseManagerError = new LicenseManagerError(e);
+                      HandlerHelper.SendMessageToClient(handler, licenseManagerError);
+                  }
+              });
+              
+          }
+      }
+
+      private void HandleRequest(Socket handler, string data)
+      {
+          ApplicationRequest request = DeserializeRequest<ApplicationRequest>(data);
+
+          bool socketShutdown = true;
+          switch (request.CommandName)
+          {
+              case "CheckLicense":
+              {
+                  socketShutdown = applicationLicenseManagerService.CheckLicense(handler, request);
+                 break;
+              }
+              case "CheckUpdateLicense":
+              {
+                  socketShutdown = applicationLicenseManagerService.CheckUpdateLicense(handler, request);
+                 break;
+              }
+             case "RegisterApplication":
+              {
+                  var svcRequest = DeserializeRequest<RegisterApplicationRequest>(data);
+                  var response = internalLicenseManagerService.RegisterApplication(svcRequest);
+                  HandlerHelper.SendMessageToClient(handler, response);
+                  break;
+              }
+
+            case "GetLicenses":
+              {
+                  var response = internalLicenseManagerService.GetLicenses();
+                  HandlerHelper.SendMessageToClient(handler, response);
+                  break;
+              }
+            case "RevokeLicense":
+              {
+                  var response = internalLicenseManagerService.RevokeLicense(request);
+                  HandlerHelper.SendMessageToClient(handler, response);
+                  break;
+              }
+            case "SaveSerial":
+              {
+                  var svcRequest = DeserializeRequest<SaveSerialRequest>(data);
+                  var response = internalLicenseManagerService.SaveSerial(svcRequest);
+                  HandlerHelper.SendMessageToClient(handler, response);
+                  break;
+              }
+            case "GetSerial":
+              {
+                  string licenseKey = serialRepository.GetSerial();
+                  if (licenseKey.Contains("/"))
+                  {
+                      licenseKey =licenseKey.Split('/')[0];
+                  }
+         
+                  HandlerHelper.SendMessageToClient(handler, new ApplicationResponse()
+                  {
+                      ResponseType = Model.Messaging.Applications.Enum.ResponseType.Success,
+                      Message = licenseKey
+                  });
+                  break;
+              }
+            case "GetProxy":
+                {
+                  socketShutdown = applicationLicenseManagerService.GetProxy(handler);
+                  break;
+              }
+            default:
+                 string errorString=JsonConvert.SerializeObject(new LicenseManagerError("Command doesn't exist")) + "/f";
+                 handler.Send(Encoding.UTF8.GetBytes(errorString));
+                 break;
+          }
+
+          if (!socketShutdown)
+          {
+              return;
+          }
+
+          handler.Shutdown(SocketShutdown.Both);
+          handler.Close();
+      }
+
+      private T DeserializeRequest<T>(string data)
+      {
+          var sb = new StringBuilder(data);
+          sb.Replace("/f", string.Empty);
+          return JsonConvert.DeserializeObject<T>(sb.ToString());
+      }
+  }
+}
