@@ -7,6 +7,8 @@ namespace ElreNix.Model.Storing.Enum
 		/// </summary>
 		None,
 		Serial,
-		UsernameAndPassword
+		UsernameAndPassword,
+		Credentials = UsernameAndPassword,
+		GracePeriod
 	}
 }

@@ -13,5 +13,12 @@ namespace ElreNix.Model.Messaging.Applications.Enum
 		Expired = 2,
 		Error = 3,
 		GracePeriodExpired = 4,
+		Success = Ok,
+		Warning = Warn,
+		SystemError = Error,
+		Exception = 5,
+		Fatal = Exception,
+		Information = 6,
+		BadLicense = 7,
 	}
 }

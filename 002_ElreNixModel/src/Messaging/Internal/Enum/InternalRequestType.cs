@@ -7,6 +7,11 @@ namespace ElreNix.Model.Messaging.Internal.Enum
     {
         Serial,
         EmailAndPassword,
-        GracePeriod
+        GracePeriod,
+        FirstRegistration = Serial,
+        FirstRegistrationFromFirma = EmailAndPassword,
+        Credentials = EmailAndPassword,
+        Abode = EmailAndPassword,
+        CreateGracePeriod = GracePeriod
     }
 }
