@@ -211,7 +211,7 @@ namespace ElreNix.Services.ApplicationLicenseManager
             return shouldLetApplicationMakeForward;
         }
 
-        private static void OpenGui(ApplicationRequest request)
+        public void OpenGui(ApplicationRequest request)
         {
             // Exactly one running UI process is killed before relaunching, so the new window gets
             // the current client id and secret. Two or more running instances skip the kill and

@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
+using log4net;
 
 namespace ElreNix.Services.ProcessAsUser
 {
@@ -74,4 +77,75 @@ namespace ElreNix.Services.ProcessAsUser
     }
 
     #endregion
+
+    /// <summary>
+    /// Starts a program on the desktop of the logged-in user: the service itself has none.
+    /// </summary>
+    public class ProcessAsUser
+    {
+        private const uint TokenDuplicate = 0x0002;
+        private const uint MaximumAllowed = 0x02000000;
+        private const uint NormalPriorityClass = 0x00000020;
+        private const uint CreateNewConsole = 0x00000010;
+
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(ProcessAsUser));
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool DuplicateTokenEx(IntPtr existingToken, uint desiredAccess, ref SECURITY_ATTRIBUTES tokenAttributes,
+            SECURITY_IMPERSONATION_LEVEL impersonationLevel, TOKEN_TYPE tokenType, out IntPtr newToken);
+
+        // Ansi, as the strings of STARTUPINFO are marshalled.
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine,
+            ref SECURITY_ATTRIBUTES processAttributes, ref SECURITY_ATTRIBUTES threadAttributes, bool inheritHandles,
+            uint creationFlags, IntPtr environment, string currentDirectory, ref STARTUPINFO startupInfo,
+            out PROCESS_INFORMATION processInformation);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        /// <summary>
+        /// Duplicates the token of the user's desktop process (explorer) as a primary token and
+        /// creates the process with it. Starts nothing where no user is logged in.
+        /// </summary>
+        public static void Launch(string commandLine)
+        {
+            var desktopProcess = Process.GetProcessesByName("explorer").FirstOrDefault();
+            if (desktopProcess == null)
+            {
+                Logger.Warn("No logged-in user to start for: " + commandLine);
+                return;
+            }
+
+            IntPtr token = IntPtr.Zero, primaryToken = IntPtr.Zero;
+            try
+            {
+                var attributes = new SECURITY_ATTRIBUTES();
+                attributes.Length = (uint) Marshal.SizeOf(attributes);
+                var startupInfo = new STARTUPINFO {LpDesktop = @"winsta0\default"};
+                startupInfo.Cb = (uint) Marshal.SizeOf(startupInfo);
+
+                if (!OpenProcessToken(desktopProcess.Handle, TokenDuplicate, out token) ||
+                    !DuplicateTokenEx(token, MaximumAllowed, ref attributes, SECURITY_IMPERSONATION_LEVEL.SecurityImpersonation,
+                        TOKEN_TYPE.TokenPrimary, out primaryToken) ||
+                    !CreateProcessAsUser(primaryToken, null, commandLine, ref attributes, ref attributes, false,
+                        NormalPriorityClass | CreateNewConsole, IntPtr.Zero, null, ref startupInfo, out var processInformation))
+                {
+                    Logger.Error($"Unable to start {commandLine}: error {Marshal.GetLastWin32Error()}");
+                    return;
+                }
+
+                CloseHandle(processInformation.Process);
+                CloseHandle(processInformation.Thread);
+            }
+            finally
+            {
+                if (token != IntPtr.Zero) CloseHandle(token);
+                if (primaryToken != IntPtr.Zero) CloseHandle(primaryToken);
+            }
+        }
+    }
 }

@@ -165,6 +165,11 @@ namespace ElreNix.Services.TcpListener
                   socketShutdown = applicationLicenseManagerService.GetProxy(handler);
                   break;
               }
+            case "OpenUI":
+              {
+                  applicationLicenseManagerService.OpenGui(request);
+                  break;
+              }
             default:
                  string errorString=JsonConvert.SerializeObject(new LicenseManagerError("Command doesn't exist")) + "/f";
                  handler.Send(Encoding.UTF8.GetBytes(errorString));

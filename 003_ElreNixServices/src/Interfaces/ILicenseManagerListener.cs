@@ -1,0 +1,7 @@
+namespace ElreNix.Interfaces
+{
+    public interface ILicenseManagerListener
+    {
+        void StartListen();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ElreNix.Interfaces
+{
+    public interface ISerialRepository
+    {
+        void SaveSerial(string serial);
+        string GetSerial();
+    }
+}

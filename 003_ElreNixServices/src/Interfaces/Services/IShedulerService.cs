@@ -1,0 +1,7 @@
+namespace ElreNix.Interfaces.Services
+{
+    public interface IShedulerService
+    {
+        void StartShedule();
+    }
+}

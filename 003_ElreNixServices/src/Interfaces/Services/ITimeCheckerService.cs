@@ -1,0 +1,9 @@
+using System;
+
+namespace ElreNix.Interfaces.Services
+{
+    public interface ITimeCheckerService
+    {
+        DateTime GetRealDateTime();
+    }
+}
