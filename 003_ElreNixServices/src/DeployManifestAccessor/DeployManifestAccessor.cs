@@ -9,7 +9,8 @@ namespace ElreNix.Services.DeployManifestAccessor
 {
     /// <summary>
     /// The update manifest (root elements "version" and "date") is read from the address in the
-    /// ManifestPath setting: a URL or a file path.
+    /// ManifestPath setting: a URL or a file path, which is taken from the program's folder when it
+    /// is relative.
     /// </summary>
     public class DeployManifestAccessor : IDeployManifestAccessor
     {
@@ -18,7 +19,10 @@ namespace ElreNix.Services.DeployManifestAccessor
 
         public XDocument GetRemoteDocument()
         {
-            return XDocument.Load(ConfigurationManager.AppSettings["ManifestPath"]);
+            var address = ConfigurationManager.AppSettings["ManifestPath"];
+            return XDocument.Load(Uri.IsWellFormedUriString(address, UriKind.Absolute)
+                ? address
+                : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, address));
         }
 
         public Version GetRemoteVersion()
