@@ -34,8 +34,7 @@ namespace ElreNix.Services.RemoteConnectionManager
         {
             using (var client = CreateClient())
             {
-                return GetLicenseInformation(client, Post<AccessTokenRemoteResponse>(client,
-                    Configuration.BaseServerAdress + Configuration.AccessTokenUrl, new AccessTokenRemoteRequest(request)));
+                return Activate(client, new AccessTokenRemoteRequest(request));
             }
         }
 
@@ -49,8 +48,7 @@ namespace ElreNix.Services.RemoteConnectionManager
             {
                 var credentialsResponse = Post<CredentialsRemoteResponse>(client,
                     Configuration.BaseCredentialsAdress + Configuration.CredentialsUrl, new AccessTokenRemoteRequest(request));
-                return GetLicenseInformation(client, Post<AccessTokenRemoteResponse>(client,
-                    Configuration.BaseServerAdress + Configuration.AccessTokenUrl, new AccessTokenRemoteRequest(credentialsResponse, request)));
+                return Activate(client, new AccessTokenRemoteRequest(credentialsResponse, request));
             }
         }
 
@@ -58,8 +56,7 @@ namespace ElreNix.Services.RemoteConnectionManager
         {
             using (var client = CreateClient())
             {
-                return GetLicenseInformation(client, Post<AccessTokenRemoteResponse>(client,
-                    Configuration.BaseServerAdress + Configuration.AccessTokenUrl, new RefreshTokenRemoteRequest(request)));
+                return Activate(client, new RefreshTokenRemoteRequest(request));
             }
         }
 
@@ -78,8 +75,12 @@ namespace ElreNix.Services.RemoteConnectionManager
             }
         }
 
-        private static ActivationResponse GetLicenseInformation(HttpClient client, AccessTokenRemoteResponse token)
+        /// <summary>
+        /// Asks the token address for a licensing token, then the licence information with it.
+        /// </summary>
+        private static ActivationResponse Activate(HttpClient client, object tokenRequest)
         {
+            var token = Post<AccessTokenRemoteResponse>(client, Configuration.BaseServerAdress + Configuration.AccessTokenUrl, tokenRequest);
             var message = new HttpRequestMessage(HttpMethod.Get, Configuration.BaseServerAdress + Configuration.LicenseInfrormationUrl);
             message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.AccessToken);
             return new ActivationResponse
