@@ -49,11 +49,12 @@ namespace ElreNix.Services.ProxyService
         }
 
         /// <summary>
-        /// The stored settings as they lie encrypted, in Base64; empty when none are stored.
+        /// The stored settings as they lie encrypted, in hexadecimal (Base64 may hold the "/f" that ends
+        /// a reply); empty when none are stored.
         /// </summary>
         public string GetEncryptedProxy()
         {
-            return File.Exists(filePath) ? Convert.ToBase64String(File.ReadAllBytes(filePath)) : string.Empty;
+            return File.Exists(filePath) ? BitConverter.ToString(File.ReadAllBytes(filePath)).Replace("-", "") : string.Empty;
         }
     }
 }
