@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ElreNix.Model.ClientModel;
 using ElreNix.Model.Messaging.Applications;
 using ElreNix.Model.Messaging.Applications.Enum;
@@ -63,6 +64,28 @@ namespace ElreNix.Tests
 
                 Assert.Equal(ResponseType.Success, client.Next().ResponseType);
                 Assert.Null(client.Next());
+            }
+        }
+
+        [Fact]
+        public void ExpiredLicenceIsAnsweredAgainOnlyOnceRenewedWithTheCheckAsked()
+        {
+            Service.Store(License(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(-1)));
+
+            using (var licenceClient = new Service.Client(Command("CheckLicense")))
+            using (var updateClient = new Service.Client(Command("CheckUpdateLicense")))
+            {
+                Assert.Equal(ResponseType.Expired, licenceClient.Next().ResponseType);
+                Assert.Equal(ResponseType.Expired, updateClient.Next().ResponseType);
+
+                // Longer than a check interval: the expired licence is not answered again.
+                Thread.Sleep(4000);
+                Service.Store(License(null, DateTime.UtcNow.AddDays(3)));
+
+                Assert.Equal(ResponseType.Success, licenceClient.Next().ResponseType);
+                Assert.Equal("Update license will expire soon.", updateClient.Next().Message);
+                Assert.Null(licenceClient.Next());
+                Assert.Null(updateClient.Next());
             }
         }
 

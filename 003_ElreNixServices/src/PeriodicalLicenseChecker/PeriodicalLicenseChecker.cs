@@ -6,7 +6,6 @@ using ElreNix.Interfaces.Services.Proxy;
 using ElreNix.Model.Messaging.Applications;
 using ElreNix.Model.Messaging.Applications.Enum;
 using ElreNix.Model.Messaging.Base;
-using ElreNix.Model.Storing;
 using ElreNix.Services.ApplicationLicenseManager;
 using ElreNix.Services.Common;
 using ElreNix.Services.LicensesRepository;
@@ -28,17 +27,32 @@ namespace ElreNix.Services.PeriodicalLicenseChecker
 
         public void StartPeriodicalChecking(Socket handler, ApplicationRequest request)
         {
-            LicenseInformation license;
-            while ((license = licensesRepository.GetByClientIdAndSecret(request.ClientId, request.SecretKey)) == null)
+            ApplicationResponse response;
+            while ((response = Check(request)) == null ||
+                   response.ResponseType == ResponseType.Expired ||
+                   response.ResponseType == ResponseType.BadLicense)
             {
                 Thread.Sleep(CheckIntervalMilliseconds);
             }
 
-            Answer(handler, licenseChecker.CheckLicense(new BaseLicenseInfo
+            Answer(handler, response);
+        }
+
+        /// <summary>
+        /// The check the client asked for on its stored licence, or null while none is stored.
+        /// </summary>
+        private ApplicationResponse Check(ApplicationRequest request)
+        {
+            var license = licensesRepository.GetByClientIdAndSecret(request.ClientId, request.SecretKey);
+            if (license == null)
             {
-                ValidUntil = license.ValidUntil,
-                ValidForUpdatesUntil = license.ValidForUpdatesUntil
-            }));
+                return null;
+            }
+
+            var info = new BaseLicenseInfo {ValidUntil = license.ValidUntil, ValidForUpdatesUntil = license.ValidForUpdatesUntil};
+            return request.CommandName == "CheckUpdateLicense"
+                ? licenseChecker.CheckUpdateLicense(info)
+                : licenseChecker.CheckLicense(info);
         }
 
         public void StartPeriodicalCheckingProxy(Socket handler)
