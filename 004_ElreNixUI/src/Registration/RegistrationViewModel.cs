@@ -478,9 +478,10 @@ namespace ElreNix.UI.Registration
         public void ReInit(string commandLine)
         {
             // Splitting is on single spaces and empty words are dropped. Arguments containing
-            // spaces are therefore split apart. clientId and secret are not reset, so values found
-            // earlier stay in effect.
-            CommandLine = commandLine.Split(' ').Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+            // spaces are therefore split apart. A word loses its enclosing double quotes, which the
+            // service puts around the client id and secret. clientId and secret are not reset, so
+            // values found earlier stay in effect.
+            CommandLine = commandLine.Split(' ').Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim('"')).ToArray();
             // The register panel opens only when both values were found. Otherwise the manage
             // panel opens.
             if(ClientId == null || Secret == null)
