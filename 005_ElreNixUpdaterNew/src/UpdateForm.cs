@@ -33,7 +33,7 @@ namespace ElreNix.UpdaterNew
             Loaded += Form1_Load;
 
             _timerCloseOnFailUpdating = new Timer(timerCloseOnFailUpdating_Tick, this, 
-                new TimeSpan(), new TimeSpan(0, 0, 5));
+                new TimeSpan(0, 0, 5), new TimeSpan(0, 0, 5));
 
             document = deployManifestAccessor.GetRemoteDocument();
         }
