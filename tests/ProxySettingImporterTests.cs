@@ -10,12 +10,20 @@ namespace ElreNix.Tests
         private static readonly string DataFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "i3LM", "proxyAutodetect.dat");
 
-        private static void RunImporter(object proxyEnable)
+        private static void RunImporter(object proxyEnable, string proxyServer = "proxy.local:8080")
         {
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"))
             {
                 key.SetValue("ProxyEnable", proxyEnable);
-                key.SetValue("ProxyServer", "proxy.local:8080");
+                if (proxyServer == null)
+                {
+                    key.DeleteValue("ProxyServer", false);
+                }
+                else
+                {
+                    key.SetValue("ProxyServer", proxyServer);
+                }
+
                 key.Flush();
             }
 
@@ -39,6 +47,13 @@ namespace ElreNix.Tests
 
             RunImporter(0);
             Assert.False(File.Exists(DataFile));
+
+            RunImporter(1, null);
+            Assert.False(File.Exists(DataFile));
+
+            // A server without a port: the proxy's default port 80.
+            RunImporter(1, "proxy.local");
+            Assert.Equal(new[] {"proxy.local", "80"}, File.ReadAllLines(DataFile));
         }
     }
 }

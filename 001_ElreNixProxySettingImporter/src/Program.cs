@@ -24,6 +24,18 @@ namespace ElreNix.ProxySettingImporter
             }
 
             var proxyServer = proxySettingsKey.GetValue("ProxyServer");
+            // No proxy server to copy: exits without writing anything.
+            if (proxyServer == null)
+            {
+                return;
+            }
+
+            // A server without a port takes port 80, the default port of an HTTP proxy.
+            if (!proxyServer.ToString().Contains(":"))
+            {
+                proxyServer += ":80";
+            }
+
             StringBuilder sb = new StringBuilder();
             // Splits at the last colon, so only the text after it becomes the port. For example,
             // "proxy.local:8080" gives address "proxy.local" and port "8080".
