@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading;
+using ElreNix.Model;
 using ElreNix.Model.ClientModel;
 using ElreNix.Model.Messaging.Applications;
 using ElreNix.Model.Messaging.Applications.Enum;
@@ -10,6 +12,7 @@ using ElreNix.Model.Proxy;
 using ElreNix.Model.Storing;
 using ElreNix.Model.Storing.Enum;
 using ElreNix.Services.ProxyService;
+using ElreNix.Services.TcpListener;
 using Xunit;
 
 namespace ElreNix.Tests
@@ -168,6 +171,11 @@ namespace ElreNix.Tests
             Assert.Equal(ResponseType.Success, save.ResponseType);
 
             Assert.Equal("user@example.com", LMClient.SendMessageFromSocket<ApplicationResponse>(Command("GetSerial")).Message);
+
+            // A request longer than one read of the listener.
+            var longSerial = new string('S', 3000);
+            LMClient.SendMessageFromSocket<ApplicationResponse>(new SaveSerialRequest {CommandName = "SaveSerial", SerialNumber = longSerial});
+            Assert.Equal(longSerial, LMClient.SendMessageFromSocket<ApplicationResponse>(Command("GetSerial")).Message);
         }
 
         [Fact]
@@ -184,6 +192,27 @@ namespace ElreNix.Tests
             }
 
             Assert.Equal(repository.GetEncryptedProxy(), LMClient.SendMessageFromSocket<ApplicationResponse>(Command("GetProxy")).Message);
+        }
+
+        [Fact]
+        public void ListenerGivesUpOnABusyPortAndStopsWhenStopped()
+        {
+            var second = new Thread(new TcpLicenseManagerListener().StartListen);
+            second.Start();
+            Assert.True(second.Join(5000));
+
+            try
+            {
+                Service.Listener.StopListen();
+                Assert.True(Service.ListenerThread.Join(5000));
+                Assert.Throws<SocketException>(() => new TcpClient("localhost", Configuration.ListeningPort));
+            }
+            finally
+            {
+                Service.StartListener();
+            }
+
+            Assert.Equal("Command doesn't exist", LMClient.SendMessageFromSocket<ApplicationResponse>(Command("Unknown")).Message);
         }
 
         [Fact]

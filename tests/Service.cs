@@ -26,9 +26,19 @@ namespace ElreNix.Tests
     {
         private static HttpListener standIn;
 
+        public static readonly TcpLicenseManagerListener Listener = new TcpLicenseManagerListener();
+
+        public static Thread ListenerThread { get; private set; }
+
         static Service()
         {
-            new Thread(new TcpLicenseManagerListener().StartListen) {IsBackground = true}.Start();
+            StartListener();
+        }
+
+        public static void StartListener()
+        {
+            ListenerThread = new Thread(Listener.StartListen) {IsBackground = true};
+            ListenerThread.Start();
             for (var attempt = 0; attempt < 50; attempt++)
             {
                 try

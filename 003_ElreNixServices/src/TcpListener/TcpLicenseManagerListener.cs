@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -58,7 +59,11 @@ namespace ElreNix.Services.TcpListener
           catch (Exception e)
           {
               logger.Error(e,e);
-              StartListen();
+              // Restarts a listener that was listening and not stopped; one that could not bind gives up.
+              if (socket != null && socket.IsBound)
+              {
+                  StartListen();
+              }
           }
       }
 
@@ -69,8 +74,9 @@ namespace ElreNix.Services.TcpListener
               return;
           }
 
-          socket.Close();
+          var listening = socket;
           socket = null;
+          listening.Close();
       }
 
       private  void ListeningLogic()
@@ -84,8 +90,15 @@ namespace ElreNix.Services.TcpListener
                   try
                   {
                       byte[] bytes = new Byte[1024];
-                      int bytesRec = handler.Receive(bytes);
-                      String data = Encoding.UTF8.GetString(bytes, 0, bytesRec);
+                      var received = new MemoryStream();
+                      String data = string.Empty;
+                      int bytesRec;
+                      // Reads up to the request's "/f" end mark, or until the client closes its side.
+                      while (!data.EndsWith("/f") && (bytesRec = handler.Receive(bytes)) > 0)
+                      {
+                          received.Write(bytes, 0, bytesRec);
+                          data = Encoding.UTF8.GetString(received.ToArray());
+                      }
 
                       HandleRequest(handler, data);
                   }
@@ -95,6 +108,8 @@ namespace ElreNix.Services.TcpListener
 
                       var licenseManagerError = new LicenseManagerError(e);
                       HandlerHelper.SendMessageToClient(handler, licenseManagerError);
+                      handler.Shutdown(SocketShutdown.Both);
+                      handler.Close();
                   }
               });
               
