@@ -14,6 +14,7 @@ namespace ElreNix.Services.TimerShedulerManager
        private Timer schedular;
        private readonly ILog logger = LogManager.GetLogger(typeof(TimerShedulerManager));
        private readonly object lockObject = new object();
+       private bool stopped;
 
        public TimerShedulerManager()
        {
@@ -23,6 +24,7 @@ namespace ElreNix.Services.TimerShedulerManager
        public void StartShedule()
        {
            logger.Info("Start schedule");
+           stopped = false;
            try
            {
                UpdateLicensesPeriodicalStartInit();
@@ -35,7 +37,12 @@ namespace ElreNix.Services.TimerShedulerManager
 
        public  void StopShedule()
        {
-           schedular.Dispose();
+           // Waits for a running update, so that the next run it sets is the one stopped.
+           lock (lockObject)
+           {
+               stopped = true;
+               schedular.Dispose();
+           }
        }
 
        #region Периодическая отправка 
@@ -82,7 +89,10 @@ namespace ElreNix.Services.TimerShedulerManager
            }
            finally
            {
-               StartShedule();
+               if (!stopped)
+               {
+                   StartShedule();
+               }
                Monitor.Exit(lockObject);
            }
        }
