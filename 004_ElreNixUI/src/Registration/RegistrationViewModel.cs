@@ -248,7 +248,7 @@ namespace ElreNix.UI.Registration
                             // The continuation runs on the captured UI synchronization context, so
                             // this blocking server call runs on the UI thread.
                             RefreshLicenses();
-                            RegisterClicked = true;
+                            RegisterClicked = false;
                         }
                         , TaskScheduler.FromCurrentSynchronizationContext()
                         );
@@ -268,11 +268,11 @@ namespace ElreNix.UI.Registration
         }
 
         /// <summary>
-        /// Register stays disabled while a revoke is in flight.
+        /// Register stays disabled while a register or a revoke is in flight.
         /// </summary>
         private bool CanRegister()
         {
-            return !RevokeClicked;
+            return !RevokeClicked && !RegisterClicked;
         }
 
         private void OnRevoke()
@@ -443,7 +443,7 @@ namespace ElreNix.UI.Registration
         /// A socket failure shows a message and kills the process. Any other exception becomes an
         /// Error response carrying the exception message.
         /// </summary>
-        private T ProcessMessage<T>(BaseRequest req) where T : ApplicationResponse
+        private T ProcessMessage<T>(BaseRequest req) where T : ApplicationResponse, new()
         {
             try
             {
@@ -458,7 +458,7 @@ namespace ElreNix.UI.Registration
             }
             catch(Exception ex)
             {
-                return new ApplicationResponse() { Message = ex.Message, ResponseType = ResponseType.Error } as T;
+                return new T { Message = ex.Message, ResponseType = ResponseType.Error };
             }
             
         }
