@@ -22,7 +22,8 @@ namespace ElreNix.UpdaterNew
         private string zipFile;
         private readonly XDocument document;
 
-        private bool Updating { get; set; }
+        // Set from the start, so that the close-on-fail timer can't close the window before it has loaded.
+        private bool Updating { get; set; } = true;
 
 
         public UpdateForm()
@@ -185,6 +186,7 @@ namespace ElreNix.UpdaterNew
                             catch (Exception ex)
                             {
                                 logger.Error("Error unzipping file", ex);
+                                throw;
                             }
                         }
                     }
