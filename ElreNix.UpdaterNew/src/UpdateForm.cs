@@ -30,8 +30,8 @@ namespace ElreNix.UpdaterNew
         {
             InitializeComponent();
 
-            Closing += Form1_FormClosing;
-            Loaded += Form1_Load;
+            Closing += UpdateForm_Closing;
+            Loaded += UpdateForm_Loaded;
 
             _timerCloseOnFailUpdating = new Timer(timerCloseOnFailUpdating_Tick, this, 
                 new TimeSpan(0, 0, 5), new TimeSpan(0, 0, 5));
@@ -55,7 +55,7 @@ namespace ElreNix.UpdaterNew
             }
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void UpdateForm_Loaded(object sender, EventArgs e)
         {
             Updating = true;
             try
@@ -111,7 +111,7 @@ namespace ElreNix.UpdaterNew
             new Thread(Unzip).Start();
         }
 
-        private void Form1_FormClosing(object sender, CancelEventArgs e)
+        private void UpdateForm_Closing(object sender, CancelEventArgs e)
         {
             if (Updating)
                 e.Cancel = MessageBox.Show("Interrupt update and close?", "Updating", MessageBoxButton.YesNo) !=
@@ -129,19 +129,19 @@ namespace ElreNix.UpdaterNew
                         FileMode.Open, FileAccess.Read)
                     )
                 {
-                    using (ZipInputStream str = new ZipInputStream(inputStream))
+                    using (ZipInputStream zipStream = new ZipInputStream(inputStream))
                     {
-                        ZipEntry entr;
-                        while ((entr = str.GetNextEntry()) != null)
+                        ZipEntry entry;
+                        while ((entry = zipStream.GetNextEntry()) != null)
                         {
                             try
                             {
                                 // get full destination path
                                 var destPath =
-                                    GetDestinationPath(deployManifestAccessor.ProgramDataLocation, entr.Name);
+                                    GetDestinationPath(deployManifestAccessor.ProgramDataLocation, entry.Name);
 
                                 // if the entry is a directory and doesn't exist, create directory
-                                if (entr.IsDirectory)
+                                if (entry.IsDirectory)
                                 {
                                     if (!Directory.Exists(destPath))
                                         Directory.CreateDirectory(destPath);
@@ -149,13 +149,12 @@ namespace ElreNix.UpdaterNew
                                 else
                                 {
                                     // if the entry is a file, extract file
-                                    var fileName = entr.Name;
-                                    var destFileName = GetDestinationPath(deployManifestAccessor.ProgramDataLocation, fileName);
+                                    var destFileName = GetDestinationPath(deployManifestAccessor.ProgramDataLocation, entry.Name);
 
                                     // If the file is read-only, then remove this flag.
                                     if (File.Exists(destFileName))
                                     {
-                                        FileInfo info = new FileInfo(destFileName)
+                                        new FileInfo(destFileName)
                                         {
                                             IsReadOnly = false
                                         };
@@ -170,7 +169,7 @@ namespace ElreNix.UpdaterNew
 
                                         while (true)
                                         {
-                                            size = str.Read(buffer, 0, buffer.Length);
+                                            size = zipStream.Read(buffer, 0, buffer.Length);
                                             if (size > 0)
                                                 outputStream.Write(buffer, 0, size);
                                             else
@@ -179,7 +178,7 @@ namespace ElreNix.UpdaterNew
                                     }
                                 }
 
-                                UpdateProgress(str.Position/((float) inputStream.Length)*100);
+                                UpdateProgress(zipStream.Position/((float) inputStream.Length)*100);
 
                                 Thread.Sleep(300);
                             }
