@@ -106,8 +106,7 @@ namespace ElreNix.Services.TcpListener
                   {
                       logger.Error(e.Message, e);
 
-                      var licenseManagerError = new LicenseManagerError(e);
-                      HandlerHelper.SendMessageToClient(handler, licenseManagerError);
+                      HandlerHelper.SendMessageToClient(handler, new LicenseManagerError(e));
                       handler.Shutdown(SocketShutdown.Both);
                       handler.Close();
                   }
@@ -186,8 +185,7 @@ namespace ElreNix.Services.TcpListener
                   break;
               }
             default:
-                 string errorString=JsonConvert.SerializeObject(new LicenseManagerError("Command doesn't exist")) + "/f";
-                 handler.Send(Encoding.UTF8.GetBytes(errorString));
+                 HandlerHelper.SendMessageToClient(handler, new LicenseManagerError("Command doesn't exist"));
                  break;
           }
 

@@ -452,8 +452,7 @@ namespace ElreNix.UI.Registration
             catch(SocketException)
             {
                 MessageBox.Show("Connection to License Manager server was not established. Closing the application.");
-                var currentProcess = Process.GetCurrentProcess();
-                currentProcess.Kill();
+                Process.GetCurrentProcess().Kill();
                 throw;
             }
             catch(Exception ex)
