@@ -7,7 +7,7 @@ using ElreNix.Model.Messaging.Remote;
 namespace ElreNix.Model.Proxy
 {
 	/// <summary>
-	/// Validataleble base model for requests since it's the part of View.
+	/// Validatable model of the proxy settings, bound to the proxy view.
 	/// </summary>
 	public class ProxySettingsBindableModel : ValidataleBindableBase
 	{

@@ -161,7 +161,7 @@ namespace ElreNix.Services.InternalLicenseManager
                 return new ApplicationResponse()
                 {
                     ResponseType = ResponseType.Error,
-                    Message = $"elreNix was unable to save serial."
+                    Message = "elreNix was unable to save serial."
                 };
             }
         }
